@@ -20,6 +20,31 @@ internal sealed class SetupForm:SakuraWindow
     private readonly SakuraProgressBar progress;private readonly System.Windows.Forms.Timer timer;
     private string? resultPath;
 
+    internal SetupForm(bool preview)
+    {
+        this.preview=preview;Text=UiText.T("Instalación de Sakura Mir3","Sakura Mir3 Setup");ClientSize=new Size(860,560);
+        FormBorderStyle=FormBorderStyle.FixedSingle;MaximizeBox=false;StartPosition=FormStartPosition.CenterScreen;
+        pages=new Panel[4];
+        for(var index=0;index<4;index++){pages[index]=new SakuraPanel{Bounds=new Rectangle(390,95,430,340)};Root.Controls.Add(pages[index]);}
+        Root.Controls.Add(new PictureBox{Image=SakuraTheme.Art.Value,SizeMode=PictureBoxSizeMode.Zoom,BackColor=Color.Transparent,Bounds=new Rectangle(40,95,320,340)});
+        var footer=new SakuraPanel{TopRule=true,Bounds=new Rectangle(0,455,860,65)};Root.Controls.Add(footer);
+        stepLabel=SakuraTheme.Label("",9,SakuraTheme.Muted,true);stepLabel.SetBounds(60,24,300,22);
+        back=new SakuraButton{Text=UiText.T("‹ Atrás","‹ Back"),Bounds=new Rectangle(520,14,140,36)};
+        next=new SakuraButton{Bounds=new Rectangle(670,14,150,36)};footer.Controls.AddRange(new Control[]{stepLabel,back,next});
+        directory=new TextBox{Text=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),"Sakura Mir3"),Font=new Font("Segoe UI",11)};
+        desktop=Option(UiText.T("Crear un acceso directo en el escritorio","Create a desktop shortcut"));
+        openLauncher=Option(UiText.T("Abrir Sakura Mir3 al finalizar","Open Sakura Mir3 when setup closes"));
+        installStatus=SakuraTheme.Label("",10,SakuraTheme.Ink,true);finishStatus=SakuraTheme.Label("",10,SakuraTheme.Muted,true);
+        progress=new SakuraProgressBar();timer=new System.Windows.Forms.Timer{Interval=250};
+        BuildWelcome();BuildDirectory();BuildProgress();BuildFinish();UpdateStatus();
+        foreach(var page in pages) FitPageText(page);
+        next.Click+=next_Click;back.Click+=back_Click;timer.Tick+=Timer_Tick;
+        FormClosing+=SetupForm_FormClosing;FormClosed+=SetupForm_FormClosed;
+        SetStep(0);
+    }
+    private static CheckBox Option(string text) =>
+        new(){Text=text,Checked=true,ForeColor=SakuraTheme.Ink,BackColor=Color.Transparent,Font=new Font("Segoe UI",10)};
+
     private static void Heading(Panel page,string eyebrow,string title)
     {
         var kicker=SakuraTheme.Label(eyebrow,8,SakuraTheme.Rose,true);kicker.SetBounds(0,0,430,22);
@@ -62,10 +87,10 @@ internal sealed class SetupForm:SakuraWindow
         var browse=new SakuraButton{Text=UiText.T("Elegir carpeta…","Browse…"),Width=165,Location=new Point(0,158)};
         browse.Click+=(_,_)=>{
             var dialog=new FolderBrowserDialog{Description=UiText.T("Elige una carpeta exclusiva para Sakura Mir3",
-                "Choose a dedicated folder for Sakura Mir3"),UseDescriptionForTitle=true};
+                "Choose a dedicated folder for Sakura Mir3")};
             // Falls back to the system drive root when the typed path has no parent, such as an
             // empty box.
-            dialog.InitialDirectory=Path.GetDirectoryName(directory.Text)??"C:\\";
+            dialog.SelectedPath=(string.IsNullOrWhiteSpace(directory.Text)?null:Path.GetDirectoryName(directory.Text))??"C:\\";
             using(dialog) if(dialog.ShowDialog(this)==DialogResult.OK) directory.Text=dialog.SelectedPath;
         };
         page.Controls.Add(browse);

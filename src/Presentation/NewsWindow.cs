@@ -134,7 +134,7 @@ internal sealed class NewsButton : Button
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        float scale = DeviceDpi / 96f;
+        float scale = e.Graphics.DpiX / 96f;
         // Converts 96-dpi layout units to device pixels, e.g. 10 becomes 15 at 144 dpi.
         int P(float value) => (int)Math.Round(value * scale);
         using Pen divider = new(SakuraTheme.Border);

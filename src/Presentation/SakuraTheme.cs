@@ -149,7 +149,7 @@ namespace Launcher.Presentation
             base.OnPaint(e);
             if (!TopRule) return;
             // The rule is inset 46 units per side, which is 69 pixels at 144 dpi.
-            int offset = (int)(46 * DeviceDpi / 96f);
+            int offset = (int)(46 * e.Graphics.DpiX / 96f);
             using Pen pen = new(SakuraTheme.Border);
             e.Graphics.DrawLine(pen, offset, 0, Width - offset, 0);
         }

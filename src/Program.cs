@@ -1,0 +1,32 @@
+using System;
+using System.Windows.Forms;
+using Launcher.Installation;
+
+namespace Launcher
+{
+    internal static class Program
+    {
+        /// <summary>
+        /// /setup runs the wizard, /preview shows it without installing and /preview=N opens it on
+        /// page N.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            string argument = args.Length > 0 ? args[0] : "";
+            if (argument == "/setup")
+            {
+                Application.Run(new SetupForm(false));
+                return;
+            }
+            if (argument == "/preview" || argument.StartsWith("/preview=", StringComparison.Ordinal))
+            {
+                SetupForm preview = new(true);
+                if (int.TryParse(argument.Substring("/preview".Length).TrimStart('='), out int page)) preview.SelectPreviewStep(page);
+                Application.Run(preview);
+            }
+        }
+    }
+}
