@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Launcher.Installation;
+using Launcher.Presentation;
 
 namespace Launcher
 {
@@ -8,7 +9,7 @@ namespace Launcher
     {
         /// <summary>
         /// /setup runs the wizard, /preview shows it without installing and /preview=N opens it on
-        /// page N.
+        /// page N; any other start opens the launcher's news window.
         /// </summary>
         [STAThread]
         static void Main(string[] args)
@@ -26,7 +27,19 @@ namespace Launcher
                 SetupForm preview = new(true);
                 if (int.TryParse(argument.Substring("/preview".Length).TrimStart('='), out int page)) preview.SelectPreviewStep(page);
                 Application.Run(preview);
+                return;
             }
+            // Carries the language chosen in setup into the client's ini; a corrupt preference is
+            // reported and the launcher opens all the same.
+            try
+            {
+                PlayerLanguage.ApplyDefaults(AppContext.BaseDirectory);
+            }
+            catch (Exception exception)
+            {
+                MessageBox.Show(exception.Message, "Sakura Mir3", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            Application.Run(new NewsWindow());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Text.Json;
@@ -95,6 +96,86 @@ internal static class NewsFeed
             memory.Write(buffer, 0, read);
         }
         return Parse(System.Text.Encoding.UTF8.GetString(memory.ToArray()));
+    }
+}
+
+/// <summary>
+/// Launcher window: the portal's latest posts, each opening its official link, and buttons for the
+/// official site and Discord. Closing the window cancels a load still under way.
+/// </summary>
+internal sealed class NewsWindow : SakuraWindow
+{
+    readonly CancellationTokenSource closing = new();
+    readonly SakuraPanel list = new() { Bounds = new Rectangle(60, 140, 740, 300) };
+    readonly Label status = SakuraTheme.Label(UiText.T("Cargando noticias…", "Loading news…"), 10f, SakuraTheme.Muted, true);
+
+    internal NewsWindow()
+    {
+        Text = "Sakura Mir3";
+        ClientSize = new Size(860, 560);
+        FormBorderStyle = FormBorderStyle.FixedSingle;
+        MaximizeBox = false;
+        StartPosition = FormStartPosition.CenterScreen;
+        Label heading = SakuraTheme.Label(UiText.T("Últimas noticias", "Latest news"), 18f);
+        heading.SetBounds(60, 90, 740, 40);
+        status.SetBounds(0, 10, 740, 40);
+        list.Controls.Add(status);
+        SakuraPanel footer = new() { TopRule = true, Bounds = new Rectangle(0, 455, 860, 65) };
+        SakuraButton site = new() { Text = UiText.T("Web oficial", "Official site"), Bounds = new Rectangle(520, 14, 140, 36) };
+        SakuraButton discord = new() { Text = "Discord", Bounds = new Rectangle(670, 14, 150, 36) };
+        site.Click += (_, _) => Open(NewsFeed.OfficialSite);
+        discord.Click += (_, _) => Open(NewsFeed.Discord);
+        footer.Controls.AddRange(new Control[] { site, discord });
+        Root.Controls.AddRange(new Control[] { heading, list, footer });
+        Load += async (_, _) => await ShowNews();
+        FormClosed += (_, _) => closing.Cancel();
+    }
+
+    async Task ShowNews()
+    {
+        try
+        {
+            List<NewsEntry> entries = await NewsFeed.Load(closing.Token);
+            if (entries.Count == 0) status.Text = UiText.T("Aún no hay noticias.", "No news yet.");
+            for (int index = 0; index < entries.Count; index++)
+            {
+                NewsEntry entry = entries[index];
+                NewsButton button = new(entry) { Bounds = new Rectangle(0, index * 100, list.Width, 95) };
+                // Only an official link leaves the launcher for the browser.
+                button.Click += (_, _) =>
+                {
+                    if (NewsFeed.IsOfficialLink(entry.Link)) Open(entry.Link.AbsoluteUri);
+                };
+                list.Controls.Add(button);
+            }
+            status.Visible = entries.Count == 0;
+        }
+        catch (Exception)
+        {
+            status.Text = UiText.T("No se pudieron cargar las noticias.", "The news could not be loaded.");
+        }
+    }
+
+    /// <summary>
+    /// Opens the link in the default browser. Mono's shell execute cannot open a URL, so on Unix the
+    /// link goes to xdg-open; a failure is shown instead of ending the launcher.
+    /// </summary>
+    void Open(string link)
+    {
+        try
+        {
+            Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", link) : new ProcessStartInfo(link) { UseShellExecute = true });
+        }
+        catch (Exception exception)
+        {
+            MessageBox.Show(this, exception.Message, UiText.T("No se pudo abrir el enlace", "Could not open the link"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) closing.Dispose();
+        base.Dispose(disposing);
     }
 }
 
