@@ -22,8 +22,7 @@ internal sealed class SetupForm:SakuraWindow
 
     internal SetupForm(bool preview)
     {
-        this.preview=preview;Text=UiText.T("Instalación de Sakura Mir3","Sakura Mir3 Setup");ClientSize=new Size(860,560);
-        FormBorderStyle=FormBorderStyle.FixedSingle;MaximizeBox=false;StartPosition=FormStartPosition.CenterScreen;
+        this.preview=preview;Text=UiText.T("Instalación de Sakura Mir3","Sakura Mir3 Setup");
         pages=new Panel[4];
         for(var index=0;index<4;index++){pages[index]=new SakuraPanel{Bounds=new Rectangle(390,95,430,340)};Root.Controls.Add(pages[index]);}
         Root.Controls.Add(new PictureBox{Image=SakuraTheme.Art.Value,SizeMode=PictureBoxSizeMode.Zoom,BackColor=Color.Transparent,Bounds=new Rectangle(40,95,320,340)});

@@ -112,10 +112,6 @@ internal sealed class NewsWindow : SakuraWindow
     internal NewsWindow()
     {
         Text = "Sakura Mir3";
-        ClientSize = new Size(860, 560);
-        FormBorderStyle = FormBorderStyle.FixedSingle;
-        MaximizeBox = false;
-        StartPosition = FormStartPosition.CenterScreen;
         Label heading = SakuraTheme.Label(UiText.T("Últimas noticias", "Latest news"), 18f);
         heading.SetBounds(60, 90, 740, 40);
         status.SetBounds(0, 10, 740, 40);

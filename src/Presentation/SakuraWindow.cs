@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace Launcher.Presentation
 {
     /// <summary>
-    /// Form on the Ground colour whose root panel carries the rendered frame as its background,
-    /// rendered again whenever the panel's size changes.
+    /// Fixed-size, centred form on the Ground colour whose root panel carries the rendered frame as
+    /// its background, rendered again whenever the panel's size changes.
     /// </summary>
     internal class SakuraWindow : Form
     {
@@ -14,6 +14,10 @@ namespace Launcher.Presentation
 
         internal SakuraWindow()
         {
+            ClientSize = new Size(860, 560);
+            FormBorderStyle = FormBorderStyle.FixedSingle;
+            MaximizeBox = false;
+            StartPosition = FormStartPosition.CenterScreen;
             BackColor = SakuraTheme.Ground;
             ForeColor = SakuraTheme.Ink;
             Root.SizeChanged += (_, _) => RenderBackground();
