@@ -40,7 +40,7 @@ namespace Launcher.Presentation
             // SourceCopy writes the artwork's alpha as is instead of blending it onto the empty
             // canvas.
             graphics.CompositingMode = CompositingMode.SourceCopy;
-            graphics.DrawImageUnscaled(bitmap, 0, 0);
+            graphics.DrawImage(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
             return copy;
         }
 
