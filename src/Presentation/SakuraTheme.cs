@@ -65,8 +65,8 @@ namespace Launcher.Presentation
             }
 
             // Frame art is 977x1610 source pixels drawn at one third size, so the 210-pixel top
-            // band becomes set (70 units) and a 460-pixel middle tile spans about 153 units.
-            const float set = 70f;
+            // band becomes topBand (70 units) and a 460-pixel middle tile spans about 153 units.
+            const float topBand = 70f;
             const float third = 0.33333334f;
             const int corner = 260;
             const int head = 210;
@@ -80,16 +80,16 @@ namespace Launcher.Presentation
 
             DrawPiece(new Rectangle(0, 0, corner, head), 0, 0);
             DrawTiled(new Rectangle(corner, 0, 460, head),
-                      new RectangleF(corner * third, 0, width - corner * third - side * third, set));
+                      new RectangleF(corner * third, 0, width - corner * third - side * third, topBand));
             DrawPiece(new Rectangle(frameWidth - side, 0, side, head), width - side * third, 0);
             DrawPiece(new Rectangle(0, frameHeight - bottom, corner, bottom), 0, height - bottom * third);
             DrawTiled(new Rectangle(corner, frameHeight - bottom, 460, bottom),
                       new RectangleF(corner * third, height - bottom * third, width - corner * third - side * third, bottom * third));
             DrawPiece(new Rectangle(frameWidth - side, frameHeight - bottom, side, bottom), width - side * third, height - bottom * third);
             DrawTiled(new Rectangle(0, head, edge, frameHeight - head - bottom),
-                      new RectangleF(0, set, edge * third, height - set - bottom * third), vertical: true);
+                      new RectangleF(0, topBand, edge * third, height - topBand - bottom * third), vertical: true);
             DrawTiled(new Rectangle(frameWidth - edge, head, edge, frameHeight - head - bottom),
-                      new RectangleF(width - edge * third, set, edge * third, height - set - bottom * third), vertical: true);
+                      new RectangleF(width - edge * third, topBand, edge * third, height - topBand - bottom * third), vertical: true);
             return bitmap;
 
             void DrawTiled(Rectangle source, RectangleF destination, bool vertical = false)
