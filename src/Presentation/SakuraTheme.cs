@@ -100,7 +100,7 @@ namespace Launcher.Presentation
                 GraphicsState state = g.Save();
                 // Clipping trims the last partial tile so it cannot spill over the corner pieces.
                 g.SetClip(destination, CombineMode.Intersect);
-                float tile = (vertical ? source.Height : source.Width) * 0.33333334f;
+                float tile = (vertical ? source.Height : source.Width) * third;
                 int repeats = (int)Math.Ceiling((vertical ? destination.Height : destination.Width) / tile);
                 for (int repeat = 0; repeat < repeats; repeat++)
                 {
@@ -120,7 +120,7 @@ namespace Launcher.Presentation
             // The three points are the destination's upper-left, upper-right and lower-left
             // corners, drawing the source at one third of its pixel size.
             void DrawPiece(Rectangle source, float x, float y)
-                => g.DrawImage(Frame.Value, new[] { new PointF(x, y), new PointF(x + source.Width * 0.33333334f, y), new PointF(x, y + source.Height * 0.33333334f) },
+                => g.DrawImage(Frame.Value, new[] { new PointF(x, y), new PointF(x + source.Width * third, y), new PointF(x, y + source.Height * third) },
                     new RectangleF(source.X, source.Y, source.Width, source.Height), GraphicsUnit.Pixel, attributes);
         }
 
