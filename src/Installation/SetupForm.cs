@@ -24,7 +24,7 @@ internal sealed class SetupForm:SakuraWindow
     {
         this.preview=preview;Text=UiText.T("Instalación de Sakura Mir3","Sakura Mir3 Setup");
         pages=new Panel[4];
-        for(var index=0;index<4;index++){pages[index]=new SakuraPanel{Bounds=new Rectangle(390,95,430,340)};Root.Controls.Add(pages[index]);}
+        for(var index=0;index<pages.Length;index++){pages[index]=new SakuraPanel{Bounds=new Rectangle(390,95,430,340)};Root.Controls.Add(pages[index]);}
         Root.Controls.Add(new PictureBox{Image=SakuraTheme.Art.Value,SizeMode=PictureBoxSizeMode.Zoom,BackColor=Color.Transparent,Bounds=new Rectangle(40,95,320,340)});
         var footer=new SakuraPanel{TopRule=true,Bounds=new Rectangle(0,455,860,65)};Root.Controls.Add(footer);
         stepLabel=SakuraTheme.Label("",9,SakuraTheme.Muted,true);stepLabel.SetBounds(60,24,300,22);
@@ -116,7 +116,7 @@ internal sealed class SetupForm:SakuraWindow
     private void SetStep(int value)
     {
         step=value;
-        for(var index=0;index<4;index++) pages[index].Visible=index==step;
+        for(var index=0;index<pages.Length;index++) pages[index].Visible=index==step;
         var titles=new[]{UiText.T("Bienvenida","Welcome"),UiText.T("Carpeta","Folder"),UiText.T("Instalación","Installation"),UiText.T("Finalizado","Complete")};
         var buttonText=new[]{UiText.T("Comenzar ›","Get started ›"),UiText.T("Instalar ›","Install ›"),UiText.T("Instalando…","Installing…"),UiText.T("Finalizar","Finish")};
         stepLabel.Text=titles[step]+" · "+(step+1)+UiText.T(" de 4"," of 4");
