@@ -246,7 +246,7 @@ internal sealed class SetupForm:SakuraWindow
     private void SetupForm_FormClosing(object? sender,FormClosingEventArgs e)
     {
         // Refuses to close while the engine runs, so setup cannot exit before the result is read.
-        if(busy){e.Cancel=true;return;}
+        if(busy) e.Cancel=true;
     }
     private void SetupForm_FormClosed(object? sender,FormClosedEventArgs e)
     {
