@@ -179,7 +179,7 @@ internal sealed class SetupForm:SakuraWindow
             if(process.ExitCode!=0||ReadState("Complete")!="1")
             {
                 var failure=ReadState("Error");
-                throw new IOException(failure!=null&&failure.Length>0?failure:
+                throw new IOException(failure.Length>0?failure:
                     UiText.T("La instalación no pudo completarse. Revisa permisos y espacio libre.",
                         "Setup could not be completed. Check permissions and free disk space."));
             }
